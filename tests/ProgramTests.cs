@@ -58,4 +58,31 @@ public class ProgramTests {
             Assert.Equal( 2, Find( form, "previewPanelArchiviate" ).Controls.OfType<PictureBox>().Count() );
         }
     }
+    [Fact]
+    public void CompressReplacesImagesInTheirFolders() {
+        string folder = NewFolder();
+        string sub = Path.Combine( folder, "sub" );
+        Directory.CreateDirectory( sub );
+        SaveImage( Path.Combine( folder, "big.png" ), 800, 600 );
+        SaveImage( Path.Combine( sub, "small.jpg" ), 100, 50 );
+        File.WriteAllText( Path.Combine( folder, "bad.jpg" ), "non un'immagine" );
+
+        string output = Run( "-compress", folder );
+
+        Assert.Contains( "Impossibile convertire il file " + Path.Combine( folder, "bad.jpg" ), output );
+        Assert.Contains( "2 immagini compresse con successo!", output );
+        Assert.Equal( new[] { "bad.jpg" }, Directory.GetFiles( folder ).Select( Path.GetFileName ).Where( f => !f.StartsWith( "image_" ) ) );
+        Assert.Equal( new[] { 500, 375 }, Size( Directory.GetFiles( folder, "image_*.jpg" ).Single() ) );
+        Assert.Equal( new[] { 100, 50 }, Size( Directory.GetFiles( sub, "image_*.jpg" ).Single() ) );
+        Assert.Single( Directory.GetFiles( sub ) );
+
+        Assert.Contains( "Cartella non valida " + Path.Combine( folder, "manca" ), Run( "-compress", Path.Combine( folder, "manca" ) ) );
+    }
+
+    internal static int[] Size( string filename ) {
+        using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) ) {
+            Assert.Equal( System.Drawing.Imaging.ImageFormat.Jpeg, image.RawFormat );
+            return new[] { image.Width, image.Height };
+        }
+    }
 }

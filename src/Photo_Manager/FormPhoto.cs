@@ -224,7 +224,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         InitializeComponent();
         this.Text = album + " - Photo Manager";
 
-        previewPanelArchiviate.LoadFromFilename( folder + "\\" + preferredFilename );
+        previewPanelArchiviate.LoadFromFilename( Path.Combine( folder, preferredFilename ) );
 
         tempFolder = "";
     }
@@ -232,7 +232,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
     private void tabControlPhoto_Selecting( object sender, TabControlCancelEventArgs e ) {
         if ( e.TabPageIndex == 1 && tempFolder == "" ) {
             // Gestione cartelle temporanee
-            string root = Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ) + "\\Zenvetra Music Player\\Search";
+            string root = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ), "Zenvetra Music Player", "Search" );
             if ( !Directory.Exists( root ) ) {
                 Directory.CreateDirectory( root );
             }
@@ -248,7 +248,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
 
             // Creazione nuova cartella temporanea
             do {
-                tempFolder = root + "\\" + Utilities.GenerateFoldername( "search" );
+                tempFolder = Path.Combine( root, Utilities.GenerateFoldername( "search" ) );
             } while ( Directory.Exists( tempFolder ) );
             Directory.CreateDirectory( tempFolder );
             
@@ -316,7 +316,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
 
         string filename;
         foreach ( string file in previewPanelDownload.SelectedItems ) {
-            filename = folder + "\\" + ( preferredFilename != "" ? preferredFilename : Path.GetFileName( file ) );
+            filename = Path.Combine( folder, preferredFilename != "" ? preferredFilename : Path.GetFileName( file ) );
 
             // Creazione cartella in caso non esistesse
             if ( !Directory.Exists( folder ) ) {

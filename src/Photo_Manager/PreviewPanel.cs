@@ -45,6 +45,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager
             this.bar.Maximum = 1;
             this.bar.Minimum = 0;
             this.bar.Visible = false;
+            this.bar.Dock = DockStyle.Right;
 
             this.bar.Scroll += new ScrollEventHandler( bar_Scroll );
 

@@ -78,7 +78,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
             Console.WriteLine( "Compressione dell'immagine " + file );
             filename = "";
             do {
-                filename = folder + "\\" + Utilities.GenerateFilename( "image", "jpg" );
+                filename = System.IO.Path.Combine( folder, Utilities.GenerateFilename( "image", "jpg" ) );
             } while ( System.IO.File.Exists( filename ) );
 
             try {

@@ -64,7 +64,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                     return;
                 }
                 do {
-                    fname = folder + "\\" + Utilities.GenerateFilename(prefix, ext);
+                    fname = Path.Combine(folder, Utilities.GenerateFilename(prefix, ext));
                 } while (File.Exists(fname));
 
                 dlAssociations[freeDownloader] = fname;
