@@ -6,7 +6,7 @@ using Xunit;
 using Zalvozo.MusicPlayer.PhotoManager;
 
 public class FormTests {
-    // Risponde dal timer ai messaggi mostrati premendo il pulsante indicato; restituisce i titoli dei messaggi
+    // Risponde dal timer al prossimo messaggio premendo il pulsante indicato; restituisce il titolo del messaggio
     internal static List<string> Answer( string button ) {
         List<string> captions = new List<string>();
         Timer timer = new Timer();
@@ -15,6 +15,7 @@ public class FormTests {
             foreach ( Form box in Application.OpenForms.Cast<Form>().Where( f => f.GetType().Name == "MessageBoxForm" ).ToList() ) {
                 captions.Add( box.Text );
                 box.Controls.OfType<Button>().First( b => b.Text == button ).PerformClick();
+                timer.Dispose();
             }
         };
         timer.Start();

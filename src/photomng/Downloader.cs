@@ -45,9 +45,11 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
 
         public void Start() {
             enabled = true;
-            for (int i = 0; i < MAX_DOWNLOAD_THREADS; i++) {
-                if (dlAssociations[i] == null)
-                    Download(i);
+            lock (urls) {
+                for (int i = 0; i < MAX_DOWNLOAD_THREADS; i++) {
+                    if (dlAssociations[i] == null)
+                        Download(i);
+                }
             }
         }
 
@@ -96,8 +98,10 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                     NewFileDownloaded(this, dlAssociations[i]);
             }
 
-            dlAssociations[i] = null;
-            Download(i);
+            lock (urls) {
+                dlAssociations[i] = null;
+                Download(i);
+            }
         }
 
         public void Stop() {

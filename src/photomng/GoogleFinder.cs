@@ -49,7 +49,8 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                 ParseGoogleArray(ref html, ref i);
             }
 
-            downloader.Start();
+            if (enabled)
+                downloader.Start();
         }
 
         private void ParseGoogleArray(ref string html, ref int start) {
@@ -68,7 +69,8 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
             string[] a = g.Split(',');
             if (a.Length > 3) {
                 string url = a[3].Substring(1, a[3].Length - 2);
-                downloader.Urls.Enqueue(url);
+                lock (downloader.Urls)
+                    downloader.Urls.Enqueue(url);
                 searchCount++;
             }
         }

@@ -49,17 +49,19 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                 int k = s.LastIndexOf("/") + 1;
                 string s2 = s.Substring(k, s.LastIndexOf("\"") - k);
                 string url = "http://userserve-ak.last.fm/serve/_/" + s2 + ".jpg";
-                downloader.Urls.Enqueue(url);
 
                 if (found.Contains(url)) {
                     enabled = false;
                     break;
                 }
                 found.Add(url);
+                lock (downloader.Urls)
+                    downloader.Urls.Enqueue(url);
 
                 i = j + 10;
             }
-            downloader.Start();
+            if (enabled)
+                downloader.Start();
         }
     }
 }
