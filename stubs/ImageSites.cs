@@ -17,6 +17,9 @@ namespace Zalvozo.MusicPlayer.PhotoManager.Stubs {
 
         private static string folder;
 
+        // Le richieste ricevute: quando non crescono piu' la ricerca e' finita
+        public static int Requests;
+
         public static void Main( string[] args ) {
             folder = args[1];
             TcpListener listener = new TcpListener( IPAddress.Loopback, int.Parse( args[0] ) );
@@ -41,6 +44,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager.Stubs {
                 NetworkStream stream = client.GetStream();
                 StreamReader reader = new StreamReader( stream );
                 string[] request = reader.ReadLine().Split( ' ' );
+                Interlocked.Increment( ref Requests );
                 string line, host = "";
                 while ( !string.IsNullOrEmpty( line = reader.ReadLine() ) ) {
                     if ( line.StartsWith( "Host:", StringComparison.OrdinalIgnoreCase ) ) {

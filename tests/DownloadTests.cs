@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
@@ -10,7 +11,7 @@ using Zalvozo.MusicPlayer.PhotoManager;
 using Zalvozo.MusicPlayer.PhotoManager.Stubs;
 
 public class DownloadTests {
-    // Le immagini dei siti: 9 per "Pink Floyd" (una sola per "The Wall Pink Floyd"), 30 per "Muse"
+    // Le immagini dei siti: 9 per "Pink Floyd" (una sola per "The Wall Pink Floyd"), 30 per "Muse", una per "Simon & Garfunkel"
     private static readonly string Sites = StartSites();
 
     private static string StartSites() {
@@ -22,11 +23,10 @@ public class DownloadTests {
         for ( int i = 0; i < 30; i++ ) {
             ProgramTests.SaveImage( Path.Combine( folder, "Muse " + i + ".png" ), 20, 20 );
         }
+        ProgramTests.SaveImage( Path.Combine( folder, "Simon & Garfunkel.png" ), 20, 20 );
+        ProgramTests.SaveImage( Path.Combine( folder, "Paul Simon.png" ), 20, 20 );
 
-        TcpListener free = new TcpListener( System.Net.IPAddress.Loopback, 0 );
-        free.Start();
-        string port = ( (System.Net.IPEndPoint) free.LocalEndpoint ).Port.ToString();
-        free.Stop();
+        string port = FreePort();
         new Thread( () => ImageSites.Main( new[] { port, folder } ) ) { IsBackground = true }.Start();
         for ( bool listening = false; !listening; Thread.Sleep( 50 ) ) {
             try {
@@ -37,6 +37,14 @@ public class DownloadTests {
         }
         Environment.SetEnvironmentVariable( "http_proxy", "http://127.0.0.1:" + port );
         return folder;
+    }
+
+    private static string FreePort() {
+        TcpListener free = new TcpListener( System.Net.IPAddress.Loopback, 0 );
+        free.Start();
+        string port = ( (System.Net.IPEndPoint) free.LocalEndpoint ).Port.ToString();
+        free.Stop();
+        return port;
     }
 
     // Mostra la finestra e seleziona la scheda Download, che avvia la ricerca
@@ -77,6 +85,52 @@ public class DownloadTests {
             Assert.Equal( 1, Downloaded( form, 1 ) );
             Stop( form );
         }
+        using ( FormPhoto form = Search( new FormPhoto( "Simon & Garfunkel", ProgramTests.NewFolder() ) ) ) {
+            Assert.Equal( 1 + 1, Downloaded( form, 1 + 1 ) );
+            Stop( form );
+        }
+        Assert.NotEqual( Utilities.GenerateFilename( "image", "jpg" ), Utilities.GenerateFilename( "image", "jpg" ) );
+
+        // Senza rete la finestra resta aperta, senza immagini: nessuna eccezione chiude il programma
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy( "http://127.0.0.1:" + FreePort() );
+        List<object> errors = new List<object>();
+        UnhandledExceptionEventHandler crash = ( sender, e ) => errors.Add( e.ExceptionObject );
+        AppDomain.CurrentDomain.UnhandledException += crash;
+        try {
+            using ( FormPhoto form = Search( new FormPhoto( "Pink Floyd", ProgramTests.NewFolder() ) ) ) {
+                Assert.Equal( 0, Downloaded( form, 0 ) );
+                Stop( form );
+            }
+        }
+        finally {
+            WebRequest.DefaultWebProxy = proxy;
+            AppDomain.CurrentDomain.UnhandledException -= crash;
+        }
+        Assert.Empty( errors );
+    }
+
+    [Fact]
+    public void FindersEndTheirSearch() {
+        Assert.NotNull( Sites );
+        int downloaded = 0;
+        Downloader downloader = new Downloader( ProgramTests.NewFolder(), "image" );
+        downloader.NewFileDownloaded += delegate { Interlocked.Increment( ref downloaded ); };
+
+        // Con il limite a 15 Last.fm si ferma dopo la seconda pagina di 10
+        new LastfmFinder( "Muse", downloader, 15 ).Start();
+        for ( DateTime end = DateTime.Now.AddSeconds( 20 ); DateTime.Now < end && downloaded < 20; Thread.Sleep( 20 ) ) { }
+        Thread.Sleep( 1000 );
+        Assert.Equal( 20, downloaded );
+
+        // Una pagina senza risultati chiude la ricerca
+        Finder[] finders = { new LastfmFinder( "Nessuno", downloader ), new GoogleFinder( "Nessuno", downloader ) };
+        Array.ForEach( finders, f => f.Start() );
+        Thread.Sleep( 1000 );
+        int requests = ImageSites.Requests;
+        Thread.Sleep( 1000 );
+        Array.ForEach( finders, f => f.Stop() );
+        Assert.Equal( requests, ImageSites.Requests );
     }
 
     [Fact]

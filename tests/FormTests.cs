@@ -38,12 +38,19 @@ public class FormTests {
             panel.Controls.OfType<CheckBox>().Single().Checked = true;
             Assert.Equal( new[] { Path.Combine( folder, "Pink Floyd - The Wall.jpg" ) }, panel.SelectedItems );
         }
+
+        // Un carattere non valido nei nomi dei file non porta in un'altra cartella
+        ProgramTests.SaveImage( Path.Combine( folder, "AC_DC - Back in Black.jpg" ), 20, 20 );
+        using ( FormPhoto form = new FormPhoto( "AC/DC", "Back in Black", folder ) ) {
+            Assert.Single( Panel( form, "previewPanelArchiviate" ).Controls.OfType<PictureBox>() );
+        }
     }
 
     [Fact]
     public void ScrollBarLiesInsideThePanel() {
         string folder = ProgramTests.NewFolder();
-        for ( int i = 0; i < 16; i++ ) {
+        // Quattro per riga, due righe visibili: la terza, incompleta, richiede la barra
+        for ( int i = 0; i < 9; i++ ) {
             ProgramTests.SaveImage( Path.Combine( folder, i + ".png" ), 20, 20 );
         }
 

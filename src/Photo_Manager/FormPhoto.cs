@@ -220,6 +220,9 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         this.folder = folder;
         query = album + " " + artist;
         preferredFilename = artist + " - " + album + ".jpg";
+        foreach ( char c in Path.GetInvalidFileNameChars() ) {
+            preferredFilename = preferredFilename.Replace( c, '_' );
+        }
 
         InitializeComponent();
         this.Text = album + " - Photo Manager";

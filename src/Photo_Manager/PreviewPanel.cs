@@ -63,7 +63,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager
             this.bar.Location = new System.Drawing.Point(this.DisplayRectangle.Width - this.bar.Width - 1, 0);
             this.bar.Size = new System.Drawing.Size( 19, this.DisplayRectangle.Height );
 
-            imgPerColumn = ( this.Width - this.bar.Width ) / 105;
+            imgPerColumn = Math.Max( 1, ( this.Width - this.bar.Width ) / 105 );
             displayRows = this.Height / 105;
 
             if ( imgPerColumn > 1 ) {
@@ -142,7 +142,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager
         }
 
         private void AdjustBar() {
-            int rows = pictures.Count / imgPerColumn;
+            int rows = ( pictures.Count + imgPerColumn - 1 ) / imgPerColumn;
 
             int displayRows = rows - this.displayRows;
             if ( displayRows > 0 ) {

@@ -10,11 +10,16 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         public GoogleFinder(string searchString, Downloader downloader, int maxResults) : base(searchString, downloader, maxResults) { }
 
         protected override void ScanUrls() {
-            string ss = searchString.Replace(" ", "+");
+            string ss = Uri.EscapeDataString(searchString).Replace("%20", "+");
             int start = 0;
             while (enabled && searchCount <= maxResults) {
                 WebRequest req = WebRequest.Create("http://images.google.it/images?q=" + ss + "&start=" + start.ToString());
-                WebResponse resp = req.GetResponse();
+                WebResponse resp;
+                try {
+                    resp = req.GetResponse();
+                } catch (WebException) {
+                    break;
+                }
                 Stream stream = resp.GetResponseStream();
                 StreamReader sr = new StreamReader(stream);
                 string html = sr.ReadToEnd();
@@ -24,7 +29,10 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                 sr.Dispose();
                 stream.Dispose();
 
+                int count = searchCount;
                 ParseHtml(html);
+                if (searchCount == count)
+                    break;
 
                 start += 21;
             }

@@ -2,11 +2,12 @@ using System;
 
 namespace Zalvozo.MusicPlayer.PhotoManager {
     class Utilities {
+        private static Random r = new Random();
+
         public static string GenerateFoldername(string prefix) {
             return GenerateFilename(prefix, "");
         }
         public static string GenerateFilename(string prefix, string extension) {
-            Random r = new Random(DateTime.Now.Millisecond);
             string fname = "";
             for (int i = 0; i < 10; i++)
                 fname += r.Next(0, 10);

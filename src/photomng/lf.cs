@@ -17,12 +17,17 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         }
 
         protected override void ScanUrls() {
-            string ss = searchString.Replace(" ", "+");
+            string ss = Uri.EscapeDataString(searchString).Replace("%20", "+");
             int page = 1;
             while (enabled && searchCount <= maxResults) {
 
                 WebRequest req = WebRequest.Create("http://www.lastfm.it/music/" + ss + "/+images?page=" + page.ToString());
-                WebResponse resp = req.GetResponse();
+                WebResponse resp;
+                try {
+                    resp = req.GetResponse();
+                } catch (WebException) {
+                    break;
+                }
                 Stream stream = resp.GetResponseStream();
                 StreamReader sr = new StreamReader(stream);
                 string html = sr.ReadToEnd();
@@ -32,7 +37,10 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                 sr.Dispose();
                 stream.Dispose();
 
+                int count = searchCount;
                 ParseHtml(html);
+                if (searchCount == count)
+                    break;
 
                 page++;
             }
@@ -57,6 +65,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
                 found.Add(url);
                 lock (downloader.Urls)
                     downloader.Urls.Enqueue(url);
+                searchCount++;
 
                 i = j + 10;
             }
