@@ -19,7 +19,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager
 
         private VScrollBar bar;
 
-        private int imgPerColumn;
+        private int imgPerRow;
         private int displayRows;
         private int xSpace;
         private int offset;
@@ -63,11 +63,11 @@ namespace Zalvozo.MusicPlayer.PhotoManager
             this.bar.Location = new System.Drawing.Point(this.DisplayRectangle.Width - this.bar.Width - 1, 0);
             this.bar.Size = new System.Drawing.Size( 19, this.DisplayRectangle.Height );
 
-            imgPerColumn = Math.Max( 1, ( this.Width - this.bar.Width ) / 105 );
+            imgPerRow = Math.Max( 1, ( this.Width - this.bar.Width ) / 105 );
             displayRows = this.Height / 105;
 
-            if ( imgPerColumn > 1 ) {
-                xSpace = ( this.DisplayRectangle.Width - bar.Width - 2 * H_BORDER - imgPerColumn * PREVIEW_WIDTH ) / ( imgPerColumn - 1 );
+            if ( imgPerRow > 1 ) {
+                xSpace = ( this.DisplayRectangle.Width - bar.Width - 2 * H_BORDER - imgPerRow * PREVIEW_WIDTH ) / ( imgPerRow - 1 );
             }
         }
 
@@ -133,20 +133,20 @@ namespace Zalvozo.MusicPlayer.PhotoManager
         }
 
         private void DrawPreview( int index ) {
-            int x, y;
-            int row = index / imgPerColumn;
-            x = index % imgPerColumn;
+            int x;
+            int row = index / imgPerRow;
+            x = index % imgPerRow;
             
-            pictures[index].Location = new Point( 5 + ( xSpace + PREVIEW_WIDTH ) * x, 5 - offset + ( 105 ) * row );
+            pictures[index].Location = new Point( H_BORDER + ( xSpace + PREVIEW_WIDTH ) * x, V_BORDER - offset + ( 105 ) * row );
             checks[index].Location = new Point( pictures[index].Location.X + 3, pictures[index].Location.Y + 3 );
         }
 
         private void AdjustBar() {
-            int rows = ( pictures.Count + imgPerColumn - 1 ) / imgPerColumn;
+            int rows = ( pictures.Count + imgPerRow - 1 ) / imgPerRow;
 
-            int displayRows = rows - this.displayRows;
-            if ( displayRows > 0 ) {
-                bar.Maximum = displayRows;
+            int hiddenRows = rows - this.displayRows;
+            if ( hiddenRows > 0 ) {
+                bar.Maximum = hiddenRows;
                 bar.Visible = true;
             } else {
                 bar.Value = 0;
