@@ -79,7 +79,7 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         private void Downloader_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
             int i = -1;
             for (int j = 0; j < MAX_DOWNLOAD_THREADS; j++) {
-                if ((object)downloaders[j] == sender) {
+                if (downloaders[j] == sender) {
                     i = j;
                     break;
                 }

@@ -39,18 +39,15 @@ namespace Zalvozo.MusicPlayer.PhotoManager {
         }
 
         private void ParseHtml(string html) {
-            bool foundlist = false;
-
             int i = 0;
             i = html.IndexOf("dyn.setResults", i + 1);
             if (i < 0) return;
 
-            foundlist = true;
             i = html.IndexOf('[', i + 1);
             if (i < 0) return;
 
 
-            while (foundlist) {
+            while (true) {
                 i = html.IndexOf('[', i + 1);
                 if (i < 0)
                     break;
